@@ -10,12 +10,22 @@ http_prefix=$(sed -n 's|.*key="HttpPrefix" value="\([^"]*\)".*|\1|p' $service/Ap
 https_port=$(sed -n 's|.*key="HttpsPrefix" value="https://[^:]*:\([0-9]*\)/".*|\1|p' $service/App.config)
 
 certs=~/.config/.mono/httplistener
-if [ ! -f "$certs/$https_port.cer" ]; then
+key=$certs/$https_port.key
+# Mono's TLS refuses the key when it reads a part back from the .pvk file with a needless leading
+# zero byte: each part's DER integer must fill its field.
+full_key() {
+  [ -f "$key" ] && openssl rsa -in "$key" -text -noout 2>/dev/null | awk '/^[a-zA-Z]/ { part = $1 } /^ / { gsub(/[ :]/, ""); hex[part] = hex[part] $0 }
+    END { n = length(hex["modulus:"]) / 2 - 1; full = length(hex["privateExponent:"]) / 2 >= n
+          split("prime1: prime2: exponent1: exponent2: coefficient:", halves, " ")
+          for (i in halves) full = full && length(hex[halves[i]]) / 2 >= n / 2
+          exit !full }'
+}
+if [ ! -f "$certs/$https_port.cer" ] || ! full_key; then
   mkdir -p "$certs"
-  openssl req -x509 -newkey rsa:2048 -nodes -days 3650 -subj /CN=localhost -addext "subjectAltName=DNS:localhost,IP:127.0.0.1" \
-    -keyout "$certs/$https_port.key" -out "$certs/$https_port.pem" 2>/dev/null
+  until full_key; do openssl genrsa -out "$key" 2048 2>/dev/null; done
+  openssl req -x509 -key "$key" -days 3650 -subj /CN=localhost -addext "subjectAltName=DNS:localhost,IP:127.0.0.1" -out "$certs/$https_port.pem"
   openssl x509 -in "$certs/$https_port.pem" -outform DER -out "$certs/$https_port.cer"
-  openssl rsa -in "$certs/$https_port.key" -outform PVK -pvk-none -out "$certs/$https_port.pvk" 2>/dev/null
+  openssl rsa -in "$key" -outform PVK -pvk-none -out "$certs/$https_port.pvk" 2>/dev/null
   cert-sync --user "$certs/$https_port.pem" >/dev/null
 fi
 
