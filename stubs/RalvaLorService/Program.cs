@@ -13,6 +13,7 @@ using System.Security.Cryptography;
 using System.Text;
 using System.Web;
 using Microsoft.IdentityModel.Tokens;
+using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
 namespace RalvaLorService
@@ -52,14 +53,15 @@ namespace RalvaLorService
                 try
                 {
                     JToken answer = Answer(context.Request);
-                    body = answer.Type == JTokenType.String ? (string)answer : answer.ToString(Newtonsoft.Json.Formatting.None);
-                    if (answer.Type == JTokenType.String) contentType = "text/plain";
+                    bool text = answer.Type == JTokenType.String;
+                    body = text ? (string)answer : answer.ToString(Formatting.None);
+                    if (text) contentType = "text/plain";
                 }
                 catch (Exception exception)
                 {
                     Failure failure = exception as Failure ?? Error(400, "BAD_REQUEST", "", exception.Message);
                     status = failure.Status;
-                    body = failure.Body.ToString(Newtonsoft.Json.Formatting.None);
+                    body = failure.Body.ToString(Formatting.None);
                 }
                 Console.WriteLine(context.Request.HttpMethod + " " + context.Request.Url.AbsolutePath + " " + status);
                 try
