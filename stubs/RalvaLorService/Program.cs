@@ -188,12 +188,12 @@ namespace RalvaLorService
             var form = HttpUtility.ParseQueryString(ReadBody(request));
             string code = form["code"] ?? "";
             if (form["grant_type"] != "authorization_code") throw OAuthError(400, "unsupported_grant_type");
-            if (form["client_id"] != Settings["OAuthClientId"]) throw OAuthError(401, "invalid_client");
+            if (!Settings["OAuthClientIds"].Split(' ').Contains(form["client_id"])) throw OAuthError(401, "invalid_client");
             if (form["redirect_uri"] != Settings["OAuthRedirectUri"] || !authorizationCodes.TryGetValue(code, out string accountNumber))
                 throw OAuthError(400, "invalid_grant");
             authorizationCodes.Remove(code);
 
-            var idToken = new JwtSecurityToken(Issuer(), Settings["OAuthClientId"],
+            var idToken = new JwtSecurityToken(Issuer(), form["client_id"],
                 new[] { new Claim("sub", accountNumber), new Claim(Settings["AccountClaim"], accountNumber) },
                 DateTime.UtcNow, DateTime.UtcNow.AddHours(1), new SigningCredentials(signingKey, SecurityAlgorithms.RsaSha256));
             return new JObject
