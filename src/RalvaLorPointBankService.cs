@@ -96,7 +96,7 @@ namespace RalvaLor
                 }
                 else if (action == "redeem" || action == "cancel")
                 {
-                    string[] jsonParameters = json.Split(new char[] { '|' });
+                    string[] jsonParameters = { json.Substring(0, json.LastIndexOf('|')), json.Substring(json.LastIndexOf('|') + 1) };
                     webRequest.Headers.Add("Authorization", "Bearer " + jsonParameters[1]);
                     webRequest.ContentType = System.Configuration.ConfigurationManager.AppSettings["RedeemMediaType"];
                     EventServiceHelper.MakeLogEntry("Sending " + action + " Request to RalvaLor: ", providerEvent,
@@ -129,7 +129,7 @@ namespace RalvaLor
                 {
                     UTF8Encoding utf8encoder = new UTF8Encoding();
 
-                    var data = Encoding.UTF8.GetBytes(json.IndexOf('|') > 0 ? json.Substring(0, json.IndexOf('|')) : json);
+                    var data = Encoding.UTF8.GetBytes(json.LastIndexOf('|') > 0 ? json.Substring(0, json.LastIndexOf('|')) : json);
 
                     webRequest.ContentLength = data.Length;
                     webRequest.Timeout = timeOut;
@@ -183,7 +183,15 @@ namespace RalvaLor
         private Maritz.MMS.Entities.Core.ServiceStatus GetMarsStatusFromBrivalinResponse(string responseErrorMessage)
         {
             Maritz.MMS.Entities.Core.ServiceStatus toReturn = new Maritz.MMS.Entities.Core.ServiceStatus();
-            var brivalinErrors = serializer.Deserialize<BrivalinErrors>(responseErrorMessage);
+            BrivalinErrors brivalinErrors = null;
+            try
+            {
+                brivalinErrors = serializer.Deserialize<BrivalinErrors>(responseErrorMessage);
+            }
+            catch (ArgumentException)
+            {
+                // Not JSON: the text itself becomes the display message
+            }
 
             try
             {
@@ -210,7 +218,7 @@ namespace RalvaLor
 
 
                 toReturn = PopulateStatus(ErrorFields.FAIL, null, true);
-                if (brivalinErrors.errors != null)
+                if (brivalinErrors != null && brivalinErrors.errors != null)
                 {
                     toReturn.DisplayMessage = "Code: " + brivalinErrors.errors[0].code + "| Field name: " + brivalinErrors.errors[0].fieldName + "| Message:" + brivalinErrors.errors[0].message;
                 }
@@ -251,7 +259,7 @@ namespace RalvaLor
             {
                 ValidateIssuer = true,
                 ValidIssuer = issuer,
-                ValidateAudience = false,
+                ValidateAudience = true,
                 ValidAudience = System.Configuration.ConfigurationManager.AppSettings["ValidateValidAudience"].ToString(),
                 RequireExpirationTime = true,
                 RequireSignedTokens = true,
@@ -409,6 +417,7 @@ namespace RalvaLor
             catch (WebException webEx)
             {
                 // return content of the exception
+                tokenJson = string.Empty;
                 using (WebResponse response = webEx.Response)
                 {
                     if (response != null)
@@ -481,6 +490,7 @@ namespace RalvaLor
             catch (WebException webEx)
             {
                 // return content of the exception
+                json = string.Empty;
                 using (WebResponse response = webEx.Response)
                 {
                     if (response != null)
@@ -554,6 +564,7 @@ namespace RalvaLor
             catch (WebException webEx)
             {
                 // return content of the exception
+                json = string.Empty;
                 using (WebResponse response = webEx.Response)
                 {
                     if (response != null)
@@ -760,7 +771,7 @@ namespace RalvaLor
                             toReturn.participant.participantIdentity.accountIdentifier = accountNumber;
                             string segment = string.Empty;
 
-                            if (response.addresses != null)
+                            if (response.addresses != null && response.addresses.Count > 0)
                             {
                                 if (response.addresses[0].countryCode == "US")
                                 {
@@ -802,12 +813,12 @@ namespace RalvaLor
                             toReturn.participant.contactInformation.contactInformation.contactName.firstName = response.firstName;
                             toReturn.participant.contactInformation.contactInformation.contactName.lastName = response.lastName;
 
-                            if (response.emails != null)
+                            if (response.emails != null && response.emails.Count > 0)
                             {
                                 toReturn.participant.contactInformation.contactInformation.emailAddress = response.emails[0].email;
                             }
 
-                            if (response.addresses != null)
+                            if (response.addresses != null && response.addresses.Count > 0)
                             {
                                 toReturn.participant.contactInformation.contactInformation.addresses = new System.Collections.ObjectModel.Collection<Maritz.MMS.Entities.Participant.Address>();
                                 Maritz.MMS.Entities.Participant.Address address = new Maritz.MMS.Entities.Participant.Address();
@@ -1012,7 +1023,7 @@ namespace RalvaLor
 
                             toReturn.participant.participantIdentity.accountIdentifier = accountNumber;
 
-                            if (response.currencies.Any(c => c.typeCode.Equals("POINTS", StringComparison.CurrentCultureIgnoreCase)))
+                            if (response.currencies != null && response.currencies.Any(c => c.typeCode.Equals("POINTS", StringComparison.CurrentCultureIgnoreCase)))
                             {
                                 toReturn.participant.pointBalance.pointBalance = response.currencies.FirstOrDefault(c => c.typeCode.Equals("POINTS", StringComparison.CurrentCultureIgnoreCase)).available.ToString();
                             }
@@ -1160,7 +1171,7 @@ namespace RalvaLor
 
                             toReturn.participant.participantIdentity.accountIdentifier = accountNumber;
 
-                            if (response.currencies.Any(c => c.typeCode.Equals("POINTS", StringComparison.CurrentCultureIgnoreCase)))
+                            if (response.currencies != null && response.currencies.Any(c => c.typeCode.Equals("POINTS", StringComparison.CurrentCultureIgnoreCase)))
                             {
                                 toReturn.participant.pointBalance.pointBalance = response.currencies.FirstOrDefault(c => c.typeCode.Equals("POINTS", StringComparison.CurrentCultureIgnoreCase)).available.ToString();
                             }
@@ -1176,12 +1187,12 @@ namespace RalvaLor
                             toReturn.participant.contactInformation.contactInformation.contactName.firstName = response.firstName;
                             toReturn.participant.contactInformation.contactInformation.contactName.lastName = response.lastName;
 
-                            if (response.emails != null)
+                            if (response.emails != null && response.emails.Count > 0)
                             {
                                 toReturn.participant.contactInformation.contactInformation.emailAddress = response.emails[0].email;
                             }
 
-                            if (response.addresses != null)
+                            if (response.addresses != null && response.addresses.Count > 0)
                             {
                                 toReturn.participant.contactInformation.contactInformation.addresses = new System.Collections.ObjectModel.Collection<Maritz.MMS.Entities.Participant.Address>();
                                 Maritz.MMS.Entities.Participant.Address address = new Maritz.MMS.Entities.Participant.Address();
@@ -1196,7 +1207,7 @@ namespace RalvaLor
                                 toReturn.participant.contactInformation.contactInformation.addresses.Add(address);
                             }
 
-                            if (response.phones != null)
+                            if (response.phones != null && response.phones.Count > 0)
                             {
                                 toReturn.participant.contactInformation.contactInformation.contactNumbers = new System.Collections.ObjectModel.Collection<Maritz.MMS.Entities.Participant.ContactNumber>();
                                 Maritz.MMS.Entities.Participant.ContactNumber contactInfo = new Maritz.MMS.Entities.Participant.ContactNumber();
@@ -1559,6 +1570,7 @@ namespace RalvaLor
                     result.status.DetailedMessage = new System.Collections.ObjectModel.Collection<string>();
                     result.status.DetailedMessage.Add("RequiredFieldName accountIdentifier is missing");
                     result.status.StatusMessage = "Error";
+                    return result;
                 }
                 if (string.IsNullOrEmpty(searchOptions.cancelDetails.cancelInformation.invoiceId))
                 {
@@ -1731,6 +1743,7 @@ namespace RalvaLor
                     result.status.DetailedMessage = new System.Collections.ObjectModel.Collection<string>();
                     result.status.DetailedMessage.Add("RequiredFieldName accountIdentifier is missing");
                     result.status.StatusMessage = "Error";
+                    return result;
                 }
                 if (string.IsNullOrEmpty(searchOptions.returnDetails.returnInformation.invoiceId))
                 {

@@ -86,9 +86,9 @@ namespace RalvaLor.Tests
             }
         }
 
-        public static string IdToken(string member)
+        public static string IdToken(string member, string clientId = null)
         {
-            string form = string.Join("&", Settings["OAuthGrantType"], Settings["OAuthClientId"], "code=" + SignInCode(member), Settings["OAuthRedirectUri"]);
+            string form = string.Join("&", Settings["OAuthGrantType"], clientId ?? Settings["OAuthClientId"], "code=" + SignInCode(member), Settings["OAuthRedirectUri"]);
             using (var client = new WebClient())
             {
                 client.Headers[HttpRequestHeader.ContentType] = Settings["OAuthMediaType"];

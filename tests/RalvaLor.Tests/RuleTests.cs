@@ -111,21 +111,42 @@ namespace RalvaLor.Tests
         }
 
         [Fact]
-        public void RefusedToken_EndsInTheClientIdStatus()
+        public void MemberWithEmptyLists_IsReportedWithoutThem()
         {
-            ServiceStatus status = Host.PointBalanceStatusWithSetting("TokenUser", "someone-else", "10003");
+            var info = Host.Run((p, d) => p.AccountInfo(d), Host.Member("800010004"));
+            var demographics = Host.Run((p, d) => p.Demographics(d), Host.Member("800010004"));
 
-            Assert.Equal(400, status.StatusCode);
-            Assert.Equal("Invalid value for 'client_id' parameter.", status.DisplayMessage);
+            Assert.Equal(200, info.status.StatusCode);
+            Assert.Equal("ProductSegment=", string.Join(", ", info.participant.participantIdentity.accountParms.Select(a => a.parmName + "=" + a.parmValue)));
+            Assert.Null(info.participant.contactInformation.contactInformation.addresses);
+            Assert.Null(info.participant.contactInformation.contactInformation.emailAddress);
+            Assert.Equal(200, demographics.status.StatusCode);
+            Assert.Equal("Haddad", demographics.participant.contactInformation.contactInformation.contactName.lastName);
+            Assert.Null(demographics.participant.contactInformation.contactInformation.addresses);
+            Assert.Null(demographics.participant.contactInformation.contactInformation.contactNumbers);
         }
 
-        [Fact]
-        public void IdTokenWithAWrongSignature_EndsInProcessFailure()
+        [Theory]
+        [InlineData("TokenUser", "someone-else", "Invalid value for 'client_id' parameter.")]
+        [InlineData("GetMemberEndPoint", "http://localhost:1/members/", "")]
+        public void FailedCall_EndsInAFailureStatusWithItsOwnMessage(string key, string value, string message)
         {
-            string token = Host.IdToken("10003");
-            string tampered = token.Substring(0, token.LastIndexOf('.') + 1) + new string(token.Substring(token.LastIndexOf('.') + 1).Reverse().ToArray());
+            ServiceStatus status = Host.PointBalanceStatusWithSetting(key, value, "10003");
 
-            var result = Host.Run((p, d) => p.AccountInfo(d), Host.Member(ConfigurationManager.AppSettings["TokenTextToReplace"] + tampered));
+            Assert.Equal(400, status.StatusCode);
+            Assert.Equal(message, status.DisplayMessage);
+        }
+
+        [Theory]
+        [InlineData("signature")]
+        [InlineData("audience")]
+        public void IdTokenNotForThePlugIn_EndsInProcessFailure(string fault)
+        {
+            string token = Host.IdToken("10003", fault == "audience" ? "client_id=member-app" : null);
+            string presented = fault == "audience" ? token
+                : token.Substring(0, token.LastIndexOf('.') + 1) + new string(token.Substring(token.LastIndexOf('.') + 1).Reverse().ToArray());
+
+            var result = Host.Run((p, d) => p.AccountInfo(d), Host.Member(ConfigurationManager.AppSettings["TokenTextToReplace"] + presented));
 
             Assert.Equal(500, result.status.StatusCode);
             Assert.Equal("RalvaLor call failed with error 500: ProcessingError", Assert.Single(result.status.DetailedMessage));
