@@ -127,8 +127,6 @@ namespace RalvaLor
 
                 if (method == "POST" && action != "gettokenid") // OAuth already seting request body above
                 {
-                    UTF8Encoding utf8encoder = new UTF8Encoding();
-
                     var data = Encoding.UTF8.GetBytes(json.LastIndexOf('|') > 0 ? json.Substring(0, json.LastIndexOf('|')) : json);
 
                     webRequest.ContentLength = data.Length;
@@ -328,7 +326,6 @@ namespace RalvaLor
         private string BuildGetMembershipNumber(string accountIdentifier)
         {
             string membershipNumber = string.Empty;
-            ServiceStatus status = new ServiceStatus();
 
             bool validateToken = false;
 
@@ -336,9 +333,6 @@ namespace RalvaLor
             {
                 if (accountIdentifier.Contains(System.Configuration.ConfigurationManager.AppSettings["AccountSeparator"]))
                 {
-                    var accountSeparator = System.Configuration.ConfigurationManager.AppSettings["AccountSeparator"];
-                    var members = accountIdentifier.Split(new string[] { accountSeparator }, StringSplitOptions.None);
-
                     var uri = System.Configuration.ConfigurationManager.AppSettings["OAuthEndpoint"].ToString();
                     var getTokenResponse = CallRalvaLor(uri, "gettokenid", "POST", accountIdentifier);
                     var tokenResponse = serializer.Deserialize<GetTokenUsingCodes>(getTokenResponse);
@@ -348,7 +342,7 @@ namespace RalvaLor
 
                 if (accountIdentifier.Contains(System.Configuration.ConfigurationManager.AppSettings["TokenTextToReplace"]))
                 {
-                    accountIdentifier = accountIdentifier.Replace(System.Configuration.ConfigurationManager.AppSettings["TokenTextToReplace"].ToString(), "");
+                    accountIdentifier = accountIdentifier.Replace(System.Configuration.ConfigurationManager.AppSettings["TokenTextToReplace"], "");
                     validateToken = true;
                 }
 
@@ -422,7 +416,6 @@ namespace RalvaLor
                 {
                     if (response != null)
                     {
-                        HttpWebResponse httpResponse = (HttpWebResponse)response;
                         using (Stream data = response.GetResponseStream())
                         using (var sr = new StreamReader(data))
                         {
@@ -495,7 +488,6 @@ namespace RalvaLor
                 {
                     if (response != null)
                     {
-                        HttpWebResponse httpResponse = (HttpWebResponse)response;
                         using (Stream data = response.GetResponseStream())
                         using (var sr = new StreamReader(data))
                         {
@@ -569,7 +561,6 @@ namespace RalvaLor
                 {
                     if (response != null)
                     {
-                        HttpWebResponse httpResponse = (HttpWebResponse)response;
                         using (Stream data = response.GetResponseStream())
                         using (var sr = new StreamReader(data))
                         {
@@ -707,7 +698,7 @@ namespace RalvaLor
                 else
                 {
                     EventServiceHelper.MakeLogEntry("Validation Failed", marsEvent, AppDomain.CurrentDomain.FriendlyName,
-                        toReturn.status.DetailedMessage[0].ToString(), EventCommandParameters.Modes.Request);
+                        toReturn.status.DetailedMessage[0], EventCommandParameters.Modes.Request);
                 }
             }
             catch
@@ -955,7 +946,7 @@ namespace RalvaLor
                 else
                 {
                     EventServiceHelper.MakeLogEntry("Validation Failed", marsEvent, AppDomain.CurrentDomain.FriendlyName,
-                        toReturn.status.DetailedMessage[0].ToString(), EventCommandParameters.Modes.Request);
+                        toReturn.status.DetailedMessage[0], EventCommandParameters.Modes.Request);
                 }
             }
             catch
@@ -1103,7 +1094,7 @@ namespace RalvaLor
                 else
                 {
                     EventServiceHelper.MakeLogEntry("Validation Failed", marsEvent, AppDomain.CurrentDomain.FriendlyName,
-                        toReturn.status.DetailedMessage[0].ToString(), EventCommandParameters.Modes.Request);
+                        toReturn.status.DetailedMessage[0], EventCommandParameters.Modes.Request);
                 }
             }
             catch
@@ -1286,7 +1277,7 @@ namespace RalvaLor
                 else
                 {
                     EventServiceHelper.MakeLogEntry("Validation Failed", marsEvent, AppDomain.CurrentDomain.FriendlyName,
-                        toReturn.status.DetailedMessage[0].ToString(), EventCommandParameters.Modes.Request);
+                        toReturn.status.DetailedMessage[0], EventCommandParameters.Modes.Request);
                 }
             }
             catch
@@ -1539,7 +1530,7 @@ namespace RalvaLor
                 else
                 {
                     EventServiceHelper.MakeLogEntry("Validation Failed", marsEvent, AppDomain.CurrentDomain.FriendlyName,
-                        toReturn.status.DetailedMessage[0].ToString(), EventCommandParameters.Modes.Request);
+                        toReturn.status.DetailedMessage[0], EventCommandParameters.Modes.Request);
                 }
             }
             catch
@@ -1711,7 +1702,7 @@ namespace RalvaLor
                 else
                 {
                     EventServiceHelper.MakeLogEntry("Validation Failed", marsEvent, AppDomain.CurrentDomain.FriendlyName,
-                        result.status.DetailedMessage[0].ToString(), EventCommandParameters.Modes.Request);
+                        result.status.DetailedMessage[0], EventCommandParameters.Modes.Request);
                 }
             }
             catch
@@ -1938,7 +1929,7 @@ namespace RalvaLor
 
                     if (System.Configuration.ConfigurationManager.AppSettings["SensitiveInfo"] != null)
                     {
-                        sensitiveInfo = System.Configuration.ConfigurationManager.AppSettings["SensitiveInfo"].ToString();
+                        sensitiveInfo = System.Configuration.ConfigurationManager.AppSettings["SensitiveInfo"];
                     }
 
                     if (!string.IsNullOrWhiteSpace(sensitiveInfo) && xmlReader != null)
@@ -1955,10 +1946,10 @@ namespace RalvaLor
 
                                 if (unitInfo != null && unitInfo.Length > 3) // All 4 values must be present
                                 {
-                                    xmlNameSpace = unitInfo[0].ToString(); // Value for XML NameSpace. Matches attribute on XML tag
-                                    uniqueNodeName = unitInfo[1].ToString(); // Value for the unique child node name for identification
-                                    string depth = unitInfo[2].ToString(); // Value for how many depth levels from root, including root
-                                    actionType = unitInfo[3].ToString(); // Value of CLEAR clears the node
+                                    xmlNameSpace = unitInfo[0]; // Value for XML NameSpace. Matches attribute on XML tag
+                                    uniqueNodeName = unitInfo[1]; // Value for the unique child node name for identification
+                                    string depth = unitInfo[2]; // Value for how many depth levels from root, including root
+                                    actionType = unitInfo[3]; // Value of CLEAR clears the node
 
                                     if (int.TryParse(depth, out unitDepth)) //since we use nested text for depth checking, the configuration value must be an integer
                                     {
