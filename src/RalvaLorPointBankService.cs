@@ -379,7 +379,7 @@ namespace RalvaLor
             TokenResponse tresponse = null;
             GetMembersResponse jresponse = null;
             serviceCallStatus = new ServiceStatus();
-            String tokenJson = string.Empty;
+            String json = string.Empty;
             String action = string.Empty;
 
             try
@@ -389,8 +389,8 @@ namespace RalvaLor
                 action = "token";
                 uri = System.Configuration.ConfigurationManager.AppSettings["TokenEndPoint"] + "?" + System.Configuration.ConfigurationManager.AppSettings["TokenGrantTypeValue"]
                     + "&" + System.Configuration.ConfigurationManager.AppSettings["TokenScope"];
-                tokenJson = CallRalvaLor(uri, action, "POST", "");
-                tresponse = serializer.Deserialize<TokenResponse>(tokenJson);
+                json = CallRalvaLor(uri, action, "POST", "");
+                tresponse = serializer.Deserialize<TokenResponse>(json);
                 #endregion
 
                 #region GetMember Call 
@@ -402,8 +402,8 @@ namespace RalvaLor
                     + System.Configuration.ConfigurationManager.AppSettings["GetMemberIncludeEmails"] + "&"
                     + System.Configuration.ConfigurationManager.AppSettings["GetMemberIncludePhones"];
 
-                tokenJson = CallRalvaLor(uri, action, "GET", tresponse.token_type + "|" + tresponse.access_token);
-                jresponse = serializer.Deserialize<GetMembersResponse>(tokenJson);
+                json = CallRalvaLor(uri, action, "GET", tresponse.token_type + "|" + tresponse.access_token);
+                jresponse = serializer.Deserialize<GetMembersResponse>(json);
                 #endregion
 
                 serviceCallStatus = PopulateStatus(ErrorFields.SUCCESS, new Dictionary<string, string>(), true);
@@ -411,7 +411,7 @@ namespace RalvaLor
             catch (WebException webEx)
             {
                 // return content of the exception
-                tokenJson = string.Empty;
+                json = string.Empty;
                 using (WebResponse response = webEx.Response)
                 {
                     if (response != null)
@@ -419,7 +419,7 @@ namespace RalvaLor
                         using (Stream data = response.GetResponseStream())
                         using (var sr = new StreamReader(data))
                         {
-                            tokenJson = sr.ReadToEnd();
+                            json = sr.ReadToEnd();
                         }
                     }
                 }
@@ -432,11 +432,11 @@ namespace RalvaLor
                 }
                 else
                 {
-                    serviceCallStatus = GetMarsStatusFromBrivalinResponse(tokenJson);
+                    serviceCallStatus = GetMarsStatusFromBrivalinResponse(json);
                 }
 
                 EventServiceHelper.MakeLogEntry("Error message from RalvaLor for " + action, providerEvent,
-                           AppDomain.CurrentDomain.FriendlyName, tokenJson, EventCommandParameters.Modes.Error);
+                           AppDomain.CurrentDomain.FriendlyName, json, EventCommandParameters.Modes.Error);
             }
             catch (Exception exception)
             {
@@ -468,14 +468,14 @@ namespace RalvaLor
                 json = CallRalvaLor(uri, action, "POST", "");
                 tresponse = serializer.Deserialize<TokenResponse>(json);
 
-                var offseterrJson = JsonConvert.SerializeObject(redeemRequest);
-                offseterrJson = offseterrJson + "|" + tresponse.access_token;
+                var requestJson = JsonConvert.SerializeObject(redeemRequest);
+                requestJson = requestJson + "|" + tresponse.access_token;
 
                 action = "redeem";
 
                 uri = System.Configuration.ConfigurationManager.AppSettings["RedemptionsEndPoint"].
                     Replace(System.Configuration.ConfigurationManager.AppSettings["RedemptionsTextToReplace"], accountIdentifier);
-                json = CallRalvaLor(uri, action, "POST", offseterrJson);
+                json = CallRalvaLor(uri, action, "POST", requestJson);
                 jresponse = serializer.Deserialize<RedemptionResponse>(json);
 
                 serviceCallStatus = PopulateStatus(ErrorFields.SUCCESS, new Dictionary<string, string>(), true);
@@ -540,15 +540,15 @@ namespace RalvaLor
                 json = CallRalvaLor(uri, action, "POST", "");
                 tresponse = serializer.Deserialize<TokenResponse>(json);
 
-                var offseterrJson = JsonConvert.SerializeObject(cancelReturnRequest);
-                offseterrJson = offseterrJson + "|" + tresponse.access_token;
+                var requestJson = JsonConvert.SerializeObject(cancelReturnRequest);
+                requestJson = requestJson + "|" + tresponse.access_token;
 
                 action = "cancel";
 
                 // Pass memberIdentifier instead of accountNumber (Get from request)
                 uri = System.Configuration.ConfigurationManager.AppSettings["CancelReturnEndPoint"].
                     Replace(System.Configuration.ConfigurationManager.AppSettings["RedemptionsTextToReplace"], cancelReturnRequest.member.memberIdentifier);
-                json = CallRalvaLor(uri, action, "POST", offseterrJson);
+                json = CallRalvaLor(uri, action, "POST", requestJson);
                 jresponse = serializer.Deserialize<CancelResponse>(json);
 
                 serviceCallStatus = PopulateStatus(ErrorFields.SUCCESS, new Dictionary<string, string>(), true);
