@@ -1788,7 +1788,7 @@ namespace RalvaLor
         {
             ReturnPointsSearchResult returnPointsSearchResult = new ReturnPointsSearchResult();
             returnPointsSearchResult.transactionInformation = new global::Maritz.MMS.Entities.PointsBank.TransactionInformation();
-            if (cancelPointsSearchResult.status.StatusCode == 200)
+            if (cancelPointsSearchResult.status.StatusCode == GetStatusCodeFromErrorMessage(ErrorFields.SUCCESS))
             {
                 returnPointsSearchResult.transactionInformation.transactionReferenceCode = cancelPointsSearchResult.transactionInformation.transactionReferenceCode;
             }
@@ -1875,7 +1875,7 @@ namespace RalvaLor
                         {
                             foreach (KeyValuePair<string, string> p in parameters)
                             {
-                                displayMessage = displayMessage.Replace(string.Format("{0}", p.Key), p.Value);
+                                displayMessage = displayMessage.Replace(p.Key, p.Value);
                                 displayMessage = displayMessage.Replace("{", "");
                                 displayMessage = displayMessage.Replace("}", "");
                             }
