@@ -174,7 +174,7 @@ namespace RalvaLor
         }
 
         /// <summary>
-        /// Converts RalvaLor Error message string into Mars Serviceston
+        /// Converts RalvaLor Error message string into Mars ServiceStatus
         /// </summary>
         /// <param name="responseErrorMessage"></param>
         /// <returns></returns>
